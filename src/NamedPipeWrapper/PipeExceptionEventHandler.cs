@@ -1,0 +1,6 @@
+namespace NamedPipeWrapper
+{
+    using System;
+
+    internal delegate void PipeExceptionEventHandler(Exception exception);
+}

@@ -1,0 +1,6 @@
+namespace NamedPipeWrapper.Threading
+{
+    using System;
+
+    internal delegate void WorkerExceptionEventHandler(Exception exception);
+}

@@ -1,0 +1,4 @@
+namespace NamedPipeWrapper.Threading
+{
+    internal delegate void WorkerSucceededEventHandler();
+}
