@@ -10,4 +10,93 @@ namespace NamedPipeWrapper {
         /// </summary>
         public NamedPipeClient(string pipeName) : base(pipeName) { }
     }
+
+    /// <summary>
+    /// Wrapper for a named pipe client that reads TRead and writes TWrite. Start waits for the
+    /// server on a worker; after a disconnect the client connects again until Stop.
+    /// </summary>
+    internal class NamedPipeClient<TRead, TWrite>
+        where TRead : class
+        where TWrite : class
+    {
+        private readonly string _pipeName;
+        private NamedPipeConnection<TRead, TWrite> _connection;
+        private volatile bool _closedExplicitly;
+
+        public event ConnectionEventHandler<TRead, TWrite> Disconnected;
+
+        public event PipeExceptionEventHandler Error;
+
+        public NamedPipeClient(string pipeName)
+        {
+            _pipeName = pipeName;
+        }
+
+        public void Start()
+        {
+            _closedExplicitly = false;
+            Listen();
+        }
+
+        public bool IsConnected()
+        {
+            var connection = _connection;
+            return connection != null && connection.IsConnected;
+        }
+
+        public void PushMessage(TWrite message)
+        {
+            var connection = _connection;
+            if (connection != null)
+                connection.PushMessage(message);
+        }
+
+        public void Stop()
+        {
+            _closedExplicitly = true;
+            var connection = _connection;
+            if (connection != null)
+                connection.Close();
+        }
+
+        private void Listen()
+        {
+            var worker = new Threading.Worker();
+            worker.Error += OnError;
+            worker.DoWork(ListenSync);
+        }
+
+        private void ListenSync()
+        {
+            // Blocks until a server listens on the pipe.
+            var pipe = PipeClientFactory.CreateAndConnectPipe(_pipeName);
+            if (_closedExplicitly)
+            {
+                pipe.Dispose();
+                return;
+            }
+
+            var connection = ConnectionFactory.CreateConnection<TRead, TWrite>(pipe);
+            connection.Disconnected += OnDisconnected;
+            connection.Error += (conn, exception) => OnError(exception);
+            _connection = connection;
+            connection.Open();
+        }
+
+        private void OnDisconnected(NamedPipeConnection<TRead, TWrite> connection)
+        {
+            if (Disconnected != null)
+                Disconnected(connection);
+
+            if (!_closedExplicitly)
+                Listen();
+        }
+
+        private void OnError(System.Exception exception)
+        {
+            // Errors of a connection closed by Stop are expected.
+            if (Error != null && !_closedExplicitly)
+                Error(exception);
+        }
+    }
 }

@@ -13,4 +13,47 @@ namespace NamedPipeWrapper.IO {
         /// </summary>
         public PipeStreamWrapper(PipeStream stream) : base(stream) { }
     }
+
+    /// <summary>
+    /// Wrapper for a pipe stream that reads TRead and writes TWrite messages.
+    /// </summary>
+    internal class PipeStreamWrapper<TRead, TWrite>
+        where TRead : class
+        where TWrite : class
+    {
+        private readonly PipeStringReader<TRead> _reader;
+        private readonly PipeStringWriter<TWrite> _writer;
+
+        public PipeStreamWrapper(PipeStream stream)
+        {
+            BaseStream = stream;
+            _reader = new PipeStringReader<TRead>(stream);
+            _writer = new PipeStringWriter<TWrite>(stream);
+        }
+
+        public PipeStream BaseStream { get; private set; }
+
+        /// <summary>
+        /// False once the stream is closed or the reader has met its end.
+        /// </summary>
+        public bool IsConnected
+        {
+            get { return BaseStream.IsConnected && _reader.IsConnected; }
+        }
+
+        public TRead ReadObject()
+        {
+            return _reader.ReadObject();
+        }
+
+        public void WriteObject(TWrite obj)
+        {
+            _writer.WriteObject(obj);
+        }
+
+        public void Close()
+        {
+            BaseStream.Close();
+        }
+    }
 }

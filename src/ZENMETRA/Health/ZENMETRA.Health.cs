@@ -14,7 +14,6 @@ using ZENMETRA.Health.Core.Collector;
 using ZENMETRA.Health.Core.Analyzer;
 using ZENMETRA.Monitoring.Process;
 using ZENMETRA.Health.Core.Sender;
-using ZENMETRA.Health.Types.Exceptions;
 using ZENMETRA.Common.Utils.Diagnostics.Tracing;
 
 namespace ZENMETRA.Health

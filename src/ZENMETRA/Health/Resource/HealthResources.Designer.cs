@@ -37,8 +37,8 @@ namespace ZENMETRA.Health.Resource
         StoppingStatusSender,
         StatusSenderStopped,
         StatusMonitoringStopped, 
-        SuccessfullyClosedTaskStatCollector,
-        UnknownErrWhileClosingTasksStatCollector, 
+        SuccessfullyClosedTaskStatSender,
+        UnknownErrWhileClosingTasksStatSender, 
 
         StartingStatusSender, 
         StatusSenderStarted, 

@@ -12,5 +12,10 @@ namespace ZENMETRA.Health.Resource
         {
             return NLanguageResourcePoolManager.TranslateLazy(lang, showErrCodeIfExists, args);
         }
+
+        public static Lazy<string> Translate(this HealthResources lang, params object[] args)
+        {
+            return Translate(lang, true, args);
+        }
     }
 }

@@ -401,12 +401,12 @@ namespace ZENMETRA.Health.Core.Sender
 
         protected override Lazy<string> SuccessfullyClosedTasksMsg()
         {
-            return Translator.Translate(HealthResources.SuccessfullyClosedTaskStatCollector);
+            return Translator.Translate(HealthResources.SuccessfullyClosedTaskStatSender);
         }
 
         protected override Lazy<string> UnknownExOccuredClosingTasksMsg()
         {
-            return Translator.Translate(HealthResources.UnknownErrWhileClosingTasksStatCollector);
+            return Translator.Translate(HealthResources.UnknownErrWhileClosingTasksStatSender);
         }
 
         protected override int NumberOfWorkers()
