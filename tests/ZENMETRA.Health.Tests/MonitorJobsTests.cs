@@ -15,9 +15,6 @@ namespace ZENMETRA.Health.Tests
     {
         private static readonly int ThisProcess = Process.GetCurrentProcess().Id;
 
-        private static float Counter(JObject data, string name) =>
-            data["Data"]["Counters"].Single(c => (string)c["Name"] == name).Value<float>("Value");
-
         [Fact]
         public void SelfMonitoring_SendsTheRegistrationThenTheMediansOfEachBatch()
         {
@@ -39,8 +36,8 @@ namespace ZENMETRA.Health.Tests
 
                     var data = agent.Next();
                     Assert.Equal(registration.ToObject<ProcessHealthRegistration>().ID, (string)data["RegID"]);
-                    Assert.Equal(3, Counter(data, "A"));
-                    Assert.Equal(7, Counter(data, "B"));
+                    Assert.Equal(3, TestAgent.Counter(data, "A"));
+                    Assert.Equal(7, TestAgent.Counter(data, "B"));
                 }
                 finally
                 {
@@ -109,11 +106,11 @@ namespace ZENMETRA.Health.Tests
                 try
                 {
                     agent.Next();
-                    Assert.Equal(1, Counter(agent.Next(), "A"));
+                    Assert.Equal(1, TestAgent.Counter(agent.Next(), "A"));
 
                     // Replaced, not added: with both, the batch's median would be 1.
                     monitor.AddOrUpdateInfoProvider(new TestInfoProvider(ThisProcess, ("A", new float[] { 0.5f })));
-                    Assert.Contains(Enumerable.Range(0, 3), i => Counter(agent.Next(), "A") == 0.5f);
+                    Assert.Contains(Enumerable.Range(0, 3), i => TestAgent.Counter(agent.Next(), "A") == 0.5f);
 
                     monitor.RemoveInfoProviderByPID(ThisProcess, typeof(TestInfoProvider));
                     agent.AssertQuiet();
@@ -121,7 +118,7 @@ namespace ZENMETRA.Health.Tests
                     monitor.AddOrUpdateInfoProvider(new TestInfoProvider(4242, ("A", new float[] { 2 })));
                     var data = agent.Next();
                     Assert.Equal(4242, (int)data["Data"]["ProcessID"]);
-                    Assert.Equal(2, Counter(data, "A"));
+                    Assert.Equal(2, TestAgent.Counter(data, "A"));
 
                     monitor.RemoveInfoProvidersByPID(4242);
                     agent.AssertQuiet();

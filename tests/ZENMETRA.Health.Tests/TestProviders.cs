@@ -52,6 +52,13 @@ namespace ZENMETRA.Health.Tests
             this.infoLibrary = infoLibrary ?? typeof(TestHealthProvider).Assembly;
         }
 
+        /// <summary>
+        /// Replaces the computed TempQueueSize when set.
+        /// </summary>
+        public int? QueueSize { get; set; }
+
+        public override int TempQueueSize => QueueSize ?? base.TempQueueSize;
+
         protected override IEnumerable<HealthAsmVersion> getAppAsmVersions() =>
             new[] { new HealthAsmVersion { AsmFullName = infoLibrary.FullName, FileVersion = "1.0.0.0" } };
 
