@@ -65,7 +65,8 @@ namespace ZENMETRA.Common.ErrorRepository.Attributes
     using System;
 
     /// <summary>
-    /// The project's initials, which start the error codes of the enum's members.
+    /// The project's initials, which start the error codes of the enum's members. The error type
+    /// is not needed here.
     /// </summary>
     [AttributeUsage(AttributeTargets.Enum)]
     public class NProjectInitialsAttribute : Attribute
@@ -73,12 +74,9 @@ namespace ZENMETRA.Common.ErrorRepository.Attributes
         public NProjectInitialsAttribute(string initials, Type errorType)
         {
             Initials = initials;
-            ErrorType = errorType;
         }
 
         public string Initials { get; private set; }
-
-        public Type ErrorType { get; private set; }
     }
 }
 
