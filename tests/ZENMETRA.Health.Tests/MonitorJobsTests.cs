@@ -47,6 +47,27 @@ namespace ZENMETRA.Health.Tests
         }
 
         [Fact]
+        public void SelfMonitoring_DataTooLongForAFrameIsNotSentCut()
+        {
+            // 33000 characters of counter name make more than 65535 bytes of UTF-16.
+            var info = new TestInfoProvider(ThisProcess, (new string('n', 33000), new float[] { 1 }));
+            var monitor = NHealthMonitor.Instance();
+            using (var agent = new TestAgent())
+            {
+                monitor.Start(new TestHealthProvider(new HealthDetailSettings { PullIntervalSecs = 1, AvgValueCollectionSize = 1 }, info));
+                try
+                {
+                    Assert.NotNull(agent.Next()["AppID"]);
+                    agent.AssertQuiet();
+                }
+                finally
+                {
+                    monitor.Stop();
+                }
+            }
+        }
+
+        [Fact]
         public void ExternalObservation_RegistersLateWithTheUserKeysAndSendsNoSamples()
         {
             var info = new TestInfoProvider(ThisProcess, ("A", new float[] { 1 }), ("B", new float[] { 2 }));

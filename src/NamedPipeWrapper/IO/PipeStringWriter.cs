@@ -47,11 +47,11 @@ namespace NamedPipeWrapper.IO
             // decodes.
             byte[] outBuffer = streamEncoding.GetBytes(outString);
             int len = outBuffer.Length;
-            // The two-byte header can express at most 65535, so no more than that many bytes are
-            // written.
+            // The two-byte header can express at most 65535, so a longer string is refused before
+            // anything is written, rather than cut into text the reader cannot decode.
             if (len > UInt16.MaxValue)
             {
-                len = (int)UInt16.MaxValue;
+                throw new ArgumentOutOfRangeException("outString", String.Format("The string encodes to {0} bytes; a frame holds at most {1}.", len, UInt16.MaxValue));
             }
             // High byte first, then low byte; for example, 300 is written as 1 then 44.
             BaseStream.WriteByte((byte)(len / 256));
