@@ -121,7 +121,8 @@ namespace ZENMETRA.Health
         /// <summary>
         /// Double-checked start: the quick IsStarted test avoids the lock, and the re-check under
         /// the lock keeps two callers from both building components. Failures are not rethrown.
-        /// They are stored in StartStopError and traced, and started stays false.
+        /// They are stored in StartStopError and traced, the components built so far are disposed,
+        /// and started stays false.
         /// </summary>
         void Internal_Start(INHealthProvider healthProvider)
         {
@@ -165,6 +166,11 @@ namespace ZENMETRA.Health
                 {
                     fStartStopError = ex;
                     NTrace.Instance().Error(ex);
+
+                    new IDisposable[] { collector, analyzer, sender }.Where(c => c.Assigned()).ToList().ForEach(c => c.Dispose());
+                    collector = null;
+                    analyzer = null;
+                    sender = null;
                 }
             }
         }
@@ -172,8 +178,8 @@ namespace ZENMETRA.Health
 
         /// <summary>
         /// Stops along the data flow, collector first, so no new samples reach the analyzer or
-        /// sender while they shut down. The finally block disposes and clears every component even
-        /// when a stop step throws.
+        /// sender while they shut down. The finally block disposes and clears every component and
+        /// marks the monitor stopped even when a stop step throws.
         /// </summary>
         void Internal_Stop()
         {
@@ -202,8 +208,6 @@ namespace ZENMETRA.Health
                     sender.Stop();
 
                     NTrace.Instance().Info(HealthResources.StatusSenderStopped.Translate(provider.AppName, infoProvider.ProcessID));
-
-                    started = false;
                 }
                 catch (Exception ex)
                 {
@@ -226,6 +230,7 @@ namespace ZENMETRA.Health
                     sender = null;
                     periodicTaskCancel = null;
                     periodicTask = null;
+                    started = false;
                     // provider and infoProvider are not cleared, so this trace still has both.
                     NTrace.Instance().Info(HealthResources.StatusMonitoringStopped.Translate(provider.AppName, infoProvider.ProcessID));
                 }

@@ -133,15 +133,15 @@ namespace ZENMETRA.Health.Types
         }
 
         /// <summary>
-        /// Empty in self-monitoring mode. Otherwise it calls getInfoProviderInstance afresh, not
-        /// the cached InfoProviderInstance.
+        /// Empty in self-monitoring mode. Otherwise the keys come from InfoProviderInstance, the
+        /// provider in use.
         /// </summary>
         private String[] BuildExternalObservationUserKeys()
         {
             if (ExternalProcessObservation == false)
                 return new string[] { };
 
-            var provider = getInfoProviderInstance();
+            var provider = InfoProviderInstance();
 
             return provider.Counters.Select(c => c.UserKey).ToArray();
         }

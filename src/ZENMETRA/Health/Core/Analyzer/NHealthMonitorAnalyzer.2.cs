@@ -130,22 +130,23 @@ namespace ZENMETRA.Health.Core.Analyzer
                 return null;
 
             return
-                queueProcessTask = new Task(() =>
+                queueProcessTask = Task.Factory.StartNew(() =>
                 {
+                    // A second body that finds the flag already set returns immediately, before
+                    // the try, so its finally does not clear the flag of the body that runs.
+                    if (Interlocked.CompareExchange(ref fQueueProcessIsRunning, 1, 0) == 1)
+                        return;
+
                     try
                     {
-                        // A second body that finds the flag already set returns immediately.
-                        if (Interlocked.CompareExchange(ref fQueueProcessIsRunning, 1, 0) == 1)
-                            return;
-
                         while (isStarted)
                         {
                             if (queue.IsEmpty)
                             {
-                                // With an empty queue the loop ends on cancellation or once the
-                                // last dequeue has completed. Otherwise it polls every 750 ms.
-                                if (queueProcessCancel.IsCancellationRequested ||
-                                    queueProcessAsyncResult.AsyncWaitHandle.WaitOne(0))
+                                // With an empty queue the loop ends on cancellation, once the last
+                                // dequeue, if any, has completed. Otherwise it polls every 750 ms.
+                                if (queueProcessCancel.IsCancellationRequested &&
+                                    (queueProcessAsyncResult.NotAssigned() || queueProcessAsyncResult.AsyncWaitHandle.WaitOne(0)))
                                     break;
 
                                 ProcessSleep();
@@ -164,7 +165,7 @@ namespace ZENMETRA.Health.Core.Analyzer
                         Interlocked.CompareExchange(ref fQueueProcessIsRunning, 0, 1);
                     }
 
-                }, queueProcessCancel.Token, TaskCreationOptions.LongRunning);
+                }, queueProcessCancel.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
 
         }
 
@@ -242,15 +243,15 @@ namespace ZENMETRA.Health.Core.Analyzer
         {
             // Rejects the item once the queue already holds TempQueueSize entries; the exception
             // reaches the caller.
-            if (provider.TempQueueSize <= queue.Count)
+            if (queue.Assigned() && provider.TempQueueSize <= queue.Count)
                 throw new NHealthMonitorAnalyzerException(HealthResources.QueueIsFull.Translate(provider.TempQueueSize).Value);
 
             if (queue.NotAssigned())
                 InitializeProcesses();
 
             queue.Enqueue(argsObject);
-            // Passes the item total of the whole queue, not only that of the new collection.
-            queue.IncreaseCacheSizeBy(CalculateNrOfCounterItems(queue));
+            // Grows the cache size by the items of the new collection only.
+            queue.IncreaseCacheSizeBy(argsObject.Count());
         }
 
         #endregion Public methods
@@ -262,20 +263,22 @@ namespace ZENMETRA.Health.Core.Analyzer
 
         public void Start()
         {
-            // The queue and processing exist before isStarted is set, so the loop does not see a
-            // started analyzer without a queue.
-            InitializeProcesses();
-
+            // isStarted is set before the processing task starts, so its loop does not end at
+            // once; the queue is made before that task.
             isStarted = true;
+
+            InitializeProcesses();
         }
 
         public void Stop(bool forceToClear = false)
         {
+            // The loop is stopped first, so it never meets a null queue.
+            TryStopQueueProcessing();
+
             // Only Dispose passes true, dropping the queued collections.
             if (forceToClear)
                 queue = null;
 
-            TryStopQueueProcessing();
             isStarted = false;
         }
 

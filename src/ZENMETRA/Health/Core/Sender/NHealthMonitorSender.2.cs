@@ -66,17 +66,19 @@ namespace ZENMETRA.Health.Core.Sender
         /// </summary>
         private void entryPoint()
         {
+            // A second worker returns before the try, so its finally does not clear the flag of
+            // the worker that runs.
+            if (Interlocked.CompareExchange(ref fSendingIsRunning, 1, 0) == 1)
+                return;
+
             try
             {
-                if (Interlocked.CompareExchange(ref fSendingIsRunning, 1, 0) == 1)
-                    return;
-
                 while (isStarted)
                 {
                     if (queue.IsEmpty)
                     {
                         if (sendingCancel.IsCancellationRequested ||
-                            sendingAsyncResult.AsyncWaitHandle.WaitOne(0))
+                            (sendingAsyncResult.Assigned() && sendingAsyncResult.AsyncWaitHandle.WaitOne(0)))
                             return;
 
                         ProcessSleep(15000);
@@ -105,8 +107,8 @@ namespace ZENMETRA.Health.Core.Sender
             finally
             {
                 // The client is stopped only when the sender itself was stopped, not when the loop
-                // ends for another reason.
-                if (isStarted == false)
+                // ends for another reason, and only when it was ever made.
+                if (isStarted == false && client.Assigned())
                     client.Stop();
 
                 Interlocked.CompareExchange(ref fSendingIsRunning, 0, 1);
@@ -222,6 +224,7 @@ namespace ZENMETRA.Health.Core.Sender
         public void Start()
         {
             isStarted = true;
+            sendingCancel = new CancellationTokenSource();
 
             // Created only once. HealthLogPath is used only for a durable queue.
             if (queue.NotAssigned())
@@ -230,6 +233,9 @@ namespace ZENMETRA.Health.Core.Sender
 
         public void Stop(bool forceToClear = false)
         {
+            // The worker is stopped and awaited first, so it never meets a disposed queue.
+            TryStopMessageSending();
+
             // Only Dispose passes true, disposing the queue and forgetting the task.
             if (forceToClear)
             {
@@ -242,7 +248,6 @@ namespace ZENMETRA.Health.Core.Sender
                 sendingTask = null;
             }
 
-            TryStopMessageSending();
             isStarted = false;
         }
 

@@ -46,6 +46,7 @@ namespace ZENMETRA.Health.Core.Sender
         System.Timers.Timer tempQueueTimer = null;
 
         string logPath = String.Empty;
+        object persistLocker = new object();
         bool durableAccessAllowed;
         #endregion
 
@@ -124,11 +125,23 @@ namespace ZENMETRA.Health.Core.Sender
         private string PersistFile(string newData)
         {
             // logPath/timestampticks_processid.log - For example
-            var fileName = String.Concat(DateTimeOffset.Now.Ticks.ToString(), "_", Process.GetCurrentProcess().Id, ".log");
+            var ticks = DateTimeOffset.Now.Ticks;
+            string reference;
 
-            var reference = Path.Combine(logPath, fileName);
+            // A name already taken within the same clock tick moves on to the next tick, so no
+            // record overwrites another; the lock keeps two threads from taking one free name.
+            lock (persistLocker)
+            {
+                do
+                {
+                    var fileName = String.Concat((ticks++).ToString(), "_", Process.GetCurrentProcess().Id, ".log");
 
-            File.WriteAllText(reference, newData);
+                    reference = Path.Combine(logPath, fileName);
+                }
+                while (File.Exists(reference));
+
+                File.WriteAllText(reference, newData);
+            }
 
             return reference;
         }
@@ -141,8 +154,9 @@ namespace ZENMETRA.Health.Core.Sender
             }
             catch (Exception ex)
             {
-                // With durability off, an unreadable directory just means no leftover files.
-                if (fProvider.Durable)
+                // With durability off, or turned off because the base directory is not writable,
+                // an unreadable directory just means no leftover files.
+                if (IsDurable())
                     throw new Exception(Translator.Translate(HealthResources.ErrorReadingLogFilesFromPath, true, logPath).Value, ex);
 
                 return new string[] { };
@@ -369,7 +383,10 @@ namespace ZENMETRA.Health.Core.Sender
             }
             finally
             {
-                tempQueueTimer.Start();
+                // A disconnect can come before CreateAndInitTempQueue has made the timer, which
+                // then starts it itself.
+                if (tempQueueTimer.Assigned())
+                    tempQueueTimer.Start();
             }
         }
 

@@ -144,8 +144,8 @@ namespace ZENMETRA.Health.Types.Process
         public bool Equals(ProcessHealthRegistration other)
         {
             // Two registrations are equal whenever their IDs match, even if every other property
-            // differs.
-            return this.ID.Equals(other.ID);
+            // differs. No registration equals null.
+            return other != null && this.ID.Equals(other.ID);
         }
 
         /// <summary>
@@ -155,9 +155,9 @@ namespace ZENMETRA.Health.Types.Process
         /// are valid.</returns>
         public bool IsValid()
         {
-            // Validity rests on ID alone. Fields such as AppName, PullIntervalSecs or
-            // TempQueueSize are not checked here.
-            return ID.Assigned();
+            // Validity rests on the parts of ID, which is never empty itself. Fields such as
+            // AppName, PullIntervalSecs or TempQueueSize are not checked here.
+            return AppID != Guid.Empty && MachineName.Assigned() && MachineDomain.Assigned();
         }
     }
 }

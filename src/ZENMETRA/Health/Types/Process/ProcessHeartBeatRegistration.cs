@@ -89,7 +89,7 @@ namespace ZENMETRA.Health.Types.Process
         public bool Equals(ProcessHeartBeatRegistration other)
         {
             // Equality depends only on ID, as with ProcessHealthRegistration.
-            return this.ID.Equals(other.ID);
+            return other != null && this.ID.Equals(other.ID);
         }
 
         /// <summary>
@@ -99,8 +99,9 @@ namespace ZENMETRA.Health.Types.Process
         /// are valid.</returns>
         public bool IsValid()
         {
-            // Validity rests on ID alone; the timeout and process name are not checked.
-            return ID.Assigned();
+            // Validity rests on the parts of ID, which is never empty itself; the timeout and
+            // process name are not checked.
+            return AppID != Guid.Empty && MachineName.Assigned() && MachineDomain.Assigned();
         }
 
     }
