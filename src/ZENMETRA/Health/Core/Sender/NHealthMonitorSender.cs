@@ -444,9 +444,19 @@ namespace ZENMETRA.Health.Core.Sender
             pipeClient.Start();
 
             // Registration comes before CreateAndInitTempQueue because ReadAllLogFiles stamps each
-            // leftover record with registrationData.ID.
-            TrySendRegistration();
-            CreateAndInitTempQueue();
+            // leftover record with registrationData.ID. A failure here stops the pipe client again,
+            // since Stop and Dispose do nothing for a sender whose start failed.
+            try
+            {
+                TrySendRegistration();
+                CreateAndInitTempQueue();
+            }
+            catch
+            {
+                pipeClient.AgentDisconnected -= pipeClient_AgentDisconnected;
+                pipeClient.Stop();
+                throw;
+            }
         }
 
         protected override void AfterStart()
