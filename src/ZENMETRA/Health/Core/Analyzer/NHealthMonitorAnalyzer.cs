@@ -46,12 +46,12 @@ namespace ZENMETRA.Health.Core.Analyzer
         #region Private Methods
         protected override void BeforeStart()
         {
-            NSingleton<NTrace>.Instance().Info(Translator.Translate(HealthResources.StartingStatusAnalyzer, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
+            NTrace.Instance().Info(Translator.Translate(HealthResources.StartingStatusAnalyzer, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
         }
 
         protected override void AfterStart()
         {
-            NSingleton<NTrace>.Instance().Info(Translator.Translate(HealthResources.StatusAnalyzerStarted, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
+            NTrace.Instance().Info(Translator.Translate(HealthResources.StatusAnalyzerStarted, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
         }
 
         protected override Lazy<string> SuccessfullyClosedTasksMsg()
@@ -66,12 +66,12 @@ namespace ZENMETRA.Health.Core.Analyzer
 
         protected override void BeforeStoppingQueue()
         {
-            NSingleton<NTrace>.Instance().Info(Translator.Translate(HealthResources.StoppingStatusAnalyzer, true));
+            NTrace.Instance().Info(Translator.Translate(HealthResources.StoppingStatusAnalyzer, true));
         }
 
         protected override void AfterStopQueuing()
         {
-            NSingleton<NTrace>.Instance().Info(Translator.Translate(HealthResources.StatusAnalyzerStopped, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
+            NTrace.Instance().Info(Translator.Translate(HealthResources.StatusAnalyzerStopped, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
         }
 
         private float GetMedian(IEnumerable<float> source)
@@ -151,7 +151,7 @@ namespace ZENMETRA.Health.Core.Analyzer
             {
                 // Thread aborts are not reported as errors.
                 if (!ex.ActualExceptionIs<ThreadAbortException>())
-                    NSingleton<NTrace>.Instance().Error(ex);
+                    NTrace.Instance().Error(ex);
             }
         }
         #endregion

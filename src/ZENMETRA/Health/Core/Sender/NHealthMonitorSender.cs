@@ -80,7 +80,7 @@ namespace ZENMETRA.Health.Core.Sender
 
             if (!FileSystemExtensions.CreateWriteAllowedOnDir(baseDir))
             {
-                NSingleton<NTrace>.Instance().Error(Translator.Translate(HealthResources.DurabilityIsTurnedOff, true, baseDir));
+                NTrace.Instance().Error(Translator.Translate(HealthResources.DurabilityIsTurnedOff, true, baseDir));
                 return;
             }
 
@@ -103,7 +103,7 @@ namespace ZENMETRA.Health.Core.Sender
                 if (Directory.Exists(logPath))
                     return;
 
-                NSingleton<NTrace>.Instance().Error(Translator.Translate(HealthResources.ErrorCreatingDirectory, true, logPath), ex);
+                NTrace.Instance().Error(Translator.Translate(HealthResources.ErrorCreatingDirectory, true, logPath), ex);
                 throw;
             }
         }
@@ -226,7 +226,7 @@ namespace ZENMETRA.Health.Core.Sender
                                   }
                                   catch (Exception x)
                                   {
-                                      NSingleton<NTrace>.Instance().Error(x);
+                                      NTrace.Instance().Error(x);
                                   }
                               });
         }
@@ -245,7 +245,7 @@ namespace ZENMETRA.Health.Core.Sender
 
             if (!Registered)
             {
-                NSingleton<NTrace>.Instance().Error(Translator.Translate(HealthResources.ProcessNotRegisteredQueueingData, true, Process.GetCurrentProcess().Id));
+                NTrace.Instance().Error(Translator.Translate(HealthResources.ProcessNotRegisteredQueueingData, true, Process.GetCurrentProcess().Id));
 
                 object refHandle = null;
                 if (IsDurable())
@@ -399,7 +399,7 @@ namespace ZENMETRA.Health.Core.Sender
         #region Protected Methods override
         protected override void BeforeStoppingQueue()
         {
-            NSingleton<NTrace>.Instance().Info(Translator.Translate(HealthResources.StoppingStatusSender, true));
+            NTrace.Instance().Info(Translator.Translate(HealthResources.StoppingStatusSender, true));
             StopTempQueue();
         }
 
@@ -413,7 +413,7 @@ namespace ZENMETRA.Health.Core.Sender
                 pipeClient.Stop();
             }
 
-            NSingleton<NTrace>.Instance().Info(Translator.Translate(HealthResources.StatusSenderStopped, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
+            NTrace.Instance().Info(Translator.Translate(HealthResources.StatusSenderStopped, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
         }
 
         protected override Lazy<string> SuccessfullyClosedTasksMsg()
@@ -433,7 +433,7 @@ namespace ZENMETRA.Health.Core.Sender
 
         protected override void BeforeStart()
         {
-            NSingleton<NTrace>.Instance().Info(Translator.Translate(HealthResources.StartingStatusSender, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
+            NTrace.Instance().Info(Translator.Translate(HealthResources.StartingStatusSender, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
 
             // Must run before anything is persisted, because it sets logPath and
             // durableAccessAllowed.
@@ -461,7 +461,7 @@ namespace ZENMETRA.Health.Core.Sender
 
         protected override void AfterStart()
         {
-            NSingleton<NTrace>.Instance().Info(Translator.Translate(HealthResources.StatusSenderStarted, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
+            NTrace.Instance().Info(Translator.Translate(HealthResources.StatusSenderStarted, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
         }
 
         public bool IsRegistered()
@@ -528,7 +528,7 @@ namespace ZENMETRA.Health.Core.Sender
             catch (Exception ex)
             {
                 if (!ex.ActualExceptionIs<ThreadAbortException>())
-                    NSingleton<NTrace>.Instance().Error(ex);
+                    NTrace.Instance().Error(ex);
             }
         }
 
