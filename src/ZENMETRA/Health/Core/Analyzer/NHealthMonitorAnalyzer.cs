@@ -46,32 +46,32 @@ namespace ZENMETRA.Health.Core.Analyzer
         #region Private Methods
         protected override void BeforeStart()
         {
-            NTrace.Instance().Info(Translator.Translate(HealthResources.StartingStatusAnalyzer, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
+            NTrace.Instance().Info(HealthResources.StartingStatusAnalyzer.Translate(fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
         }
 
         protected override void AfterStart()
         {
-            NTrace.Instance().Info(Translator.Translate(HealthResources.StatusAnalyzerStarted, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
+            NTrace.Instance().Info(HealthResources.StatusAnalyzerStarted.Translate(fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
         }
 
         protected override Lazy<string> SuccessfullyClosedTasksMsg()
         {
-            return Translator.Translate(HealthResources.SuccessfullyClosedTaskStatAnalyzer);
+            return HealthResources.SuccessfullyClosedTaskStatAnalyzer.Translate();
         }
 
         protected override Lazy<string> UnknownExOccuredClosingTasksMsg()
         {
-            return Translator.Translate(HealthResources.UnknownErrWhileClosingTasksStatAnalyzer);
+            return HealthResources.UnknownErrWhileClosingTasksStatAnalyzer.Translate();
         }
 
         protected override void BeforeStoppingQueue()
         {
-            NTrace.Instance().Info(Translator.Translate(HealthResources.StoppingStatusAnalyzer, true));
+            NTrace.Instance().Info(HealthResources.StoppingStatusAnalyzer.Translate());
         }
 
         protected override void AfterStopQueuing()
         {
-            NTrace.Instance().Info(Translator.Translate(HealthResources.StatusAnalyzerStopped, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
+            NTrace.Instance().Info(HealthResources.StatusAnalyzerStopped.Translate(fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
         }
 
         private float GetMedian(IEnumerable<float> source)

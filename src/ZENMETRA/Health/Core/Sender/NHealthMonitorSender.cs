@@ -80,7 +80,7 @@ namespace ZENMETRA.Health.Core.Sender
 
             if (!FileSystemExtensions.CreateWriteAllowedOnDir(baseDir))
             {
-                NTrace.Instance().Error(Translator.Translate(HealthResources.DurabilityIsTurnedOff, true, baseDir));
+                NTrace.Instance().Error(HealthResources.DurabilityIsTurnedOff.Translate(baseDir));
                 return;
             }
 
@@ -103,7 +103,7 @@ namespace ZENMETRA.Health.Core.Sender
                 if (Directory.Exists(logPath))
                     return;
 
-                NTrace.Instance().Error(Translator.Translate(HealthResources.ErrorCreatingDirectory, true, logPath), ex);
+                NTrace.Instance().Error(HealthResources.ErrorCreatingDirectory.Translate(logPath), ex);
                 throw;
             }
         }
@@ -157,7 +157,7 @@ namespace ZENMETRA.Health.Core.Sender
                 // With durability off, or turned off because the base directory is not writable,
                 // an unreadable directory just means no leftover files.
                 if (IsDurable())
-                    throw new Exception(Translator.Translate(HealthResources.ErrorReadingLogFilesFromPath, true, logPath).Value, ex);
+                    throw new Exception(HealthResources.ErrorReadingLogFilesFromPath.Translate(logPath).Value, ex);
 
                 return new string[] { };
             }
@@ -245,7 +245,7 @@ namespace ZENMETRA.Health.Core.Sender
 
             if (!Registered)
             {
-                NTrace.Instance().Error(Translator.Translate(HealthResources.ProcessNotRegisteredQueueingData, true, Process.GetCurrentProcess().Id));
+                NTrace.Instance().Error(HealthResources.ProcessNotRegisteredQueueingData.Translate(Process.GetCurrentProcess().Id));
 
                 object refHandle = null;
                 if (IsDurable())
@@ -399,7 +399,7 @@ namespace ZENMETRA.Health.Core.Sender
         #region Protected Methods override
         protected override void BeforeStoppingQueue()
         {
-            NTrace.Instance().Info(Translator.Translate(HealthResources.StoppingStatusSender, true));
+            NTrace.Instance().Info(HealthResources.StoppingStatusSender.Translate());
             StopTempQueue();
         }
 
@@ -413,17 +413,17 @@ namespace ZENMETRA.Health.Core.Sender
                 pipeClient.Stop();
             }
 
-            NTrace.Instance().Info(Translator.Translate(HealthResources.StatusSenderStopped, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
+            NTrace.Instance().Info(HealthResources.StatusSenderStopped.Translate(fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
         }
 
         protected override Lazy<string> SuccessfullyClosedTasksMsg()
         {
-            return Translator.Translate(HealthResources.SuccessfullyClosedTaskStatSender);
+            return HealthResources.SuccessfullyClosedTaskStatSender.Translate();
         }
 
         protected override Lazy<string> UnknownExOccuredClosingTasksMsg()
         {
-            return Translator.Translate(HealthResources.UnknownErrWhileClosingTasksStatSender);
+            return HealthResources.UnknownErrWhileClosingTasksStatSender.Translate();
         }
 
         protected override int NumberOfWorkers()
@@ -433,7 +433,7 @@ namespace ZENMETRA.Health.Core.Sender
 
         protected override void BeforeStart()
         {
-            NTrace.Instance().Info(Translator.Translate(HealthResources.StartingStatusSender, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
+            NTrace.Instance().Info(HealthResources.StartingStatusSender.Translate(fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
 
             // Must run before anything is persisted, because it sets logPath and
             // durableAccessAllowed.
@@ -461,7 +461,7 @@ namespace ZENMETRA.Health.Core.Sender
 
         protected override void AfterStart()
         {
-            NTrace.Instance().Info(Translator.Translate(HealthResources.StatusSenderStarted, true, fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
+            NTrace.Instance().Info(HealthResources.StatusSenderStarted.Translate(fProvider.AppName, fProvider.InfoProviderInstance().ProcessID));
         }
 
         public bool IsRegistered()
