@@ -90,7 +90,7 @@ namespace ZENMETRA.Health.Core.Analyzer
 
             // For an odd count this is the middle value ({1,2,3} gives 2); for an even count it is
             // the upper of the two middle values ({1,2,3,5} gives 3), never an average.
-            int middle = (temp.Length) / 2;
+            int middle = temp.Length / 2;
 
             return temp[middle];
         }

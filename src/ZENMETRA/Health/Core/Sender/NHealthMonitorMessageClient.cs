@@ -47,7 +47,7 @@ namespace ZENMETRA.Health.Core.Sender
         /// <summary>
         /// Only raises AgentDisconnected. Nothing shown here reconnects the client.
         /// </summary>
-        private void pipeClient_Disconnected(NamedPipeWrapper.NamedPipeConnection<string, string> connection)
+        private void pipeClient_Disconnected(NamedPipeConnection<string, string> connection)
         {
             NTrace.Instance().Info(HealthResources.DisconnectedFromAppStatService.Translate());
 
