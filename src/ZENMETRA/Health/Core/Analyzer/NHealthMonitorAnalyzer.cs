@@ -81,18 +81,18 @@ namespace ZENMETRA.Health.Core.Analyzer
                 throw new ArgumentNullException("source");
             }
 
-            float[] temp = source.OrderBy(n => n).ToArray();
+            float[] sorted = source.OrderBy(n => n).ToArray();
 
-            if (temp.Length == 0)
+            if (sorted.Length == 0)
             {
                 throw new InvalidOperationException();
             }
 
             // For an odd count this is the middle value ({1,2,3} gives 2); for an even count it is
             // the upper of the two middle values ({1,2,3,5} gives 3), never an average.
-            int middle = temp.Length / 2;
+            int middle = sorted.Length / 2;
 
-            return temp[middle];
+            return sorted[middle];
         }
         #endregion
 
